@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+
+using ValteMex.Orion.Topology.Framework.Common;
+using ValteMex.Orion.Topology.Framework.Common.Collections;
+using ValteMex.Orion.Topology.Framework.Engine;
+
+
+namespace ValteMex.Orion.Topology.Framework.Features
+{
+    public sealed class CamTable : IFeatureFormatter, IFeatureMerge
+    {
+        private readonly MultiDictionary<PortID, MacAddress> portToMac;
+
+        public CamTable()
+        {
+            portToMac = new MultiDictionary<PortID, MacAddress>();
+        }
+
+        public int FeatureID
+        {
+            get { return 310;}
+        }
+
+        public bool Merge(INode existingNode, INode duplicate)
+        {
+            var features = existingNode.GetFeature<CamTable>(310);
+            CamTable existingNodeFeature = features.Value;
+            var features1 = duplicate.GetFeature<CamTable>(310);
+            CamTable duplicateFeature = features1.Value;
+
+            return existingNodeFeature.AddRange(duplicateFeature.portToMac.EnumeratePairs(), it => it.Key, it => it.Value);
+        }
+
+        public IReadOnlySet<PortID> GetPorts()
+        {
+            return portToMac.GetKeys();
+        }
+
+        public IReadOnlySet<MacAddress> GetAddressesOnPort(PortID port)
+        {
+            return portToMac.GetValuesForKey(port);
+        }
+
+        public int GetRecordsCount()
+        {
+            return portToMac.GetValuesCount();
+        }
+
+        public void Add(PortID port, MacAddress mac)
+        {
+            ParameterCheck.IsNotNull<PortID>(port, "port");
+            ParameterCheck.IsNotNull<MacAddress>(mac, "mac");
+
+            portToMac.Add(port, mac);
+        }
+
+        // tries to add range of pairs into this instance; returns true if at least one new pair has been added
+        public bool AddRange<T>(IEnumerable<T> items, Func<T, PortID> getPortFunc, Func<T, MacAddress> getMacFunc)
+        {
+            return portToMac.AddRangeAndCheckNew(items, getPortFunc, getMacFunc);
+        }
+
+
+        public override string ToString()
+        {
+            return "Records: " + GetRecordsCount();
+        }
+
+        public object FormatForPropertyGrid()
+        {
+            return portToMac.FormatForPropertyGrid();
+        }
+
+        public IEnumerable<string> FormatForLog()
+        {
+            return portToMac.FormatForLog();
+        }
+    }
+
+}

@@ -1,0 +1,33 @@
+using ValteMex.Orion.Topology.Framework.Engine;
+
+
+namespace ValteMex.Orion.Topology.Framework.Features
+{
+    public sealed class CdpDeviceIDList : HashSetBasedFeature<CdpDeviceID>, IFeatureMerge, IGetHash
+    {
+        public override int FeatureID
+        {
+            get { return 101; }
+        }
+
+        public bool Merge(INode existingNode, INode duplicate)
+        {
+            var features = existingNode.GetFeature<CdpDeviceIDList>(101);
+            CdpDeviceIDList existingNodeFeature = features.Value;
+            var features1 = duplicate.GetFeature<CdpDeviceIDList>(101);
+            CdpDeviceIDList duplicateFeature = features1.Value;
+
+            return existingNodeFeature.AddRange(duplicateFeature);
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ", this);
+        }
+
+        public int GetHash()
+        {
+            return ComputeHashBySum();
+        }
+    }
+}

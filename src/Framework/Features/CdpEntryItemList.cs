@@ -1,0 +1,37 @@
+using System.Linq;
+
+using ValteMex.Orion.Topology.Framework.Engine;
+
+
+namespace ValteMex.Orion.Topology.Framework.Features
+{
+    public sealed class CdpEntryItemList : HashSetBasedFeature<CdpEntryItem>, IFeatureMerge, IGetHash
+    {
+        public override int FeatureID
+        {
+            get { return 360; }
+        }
+
+        public bool Merge(INode existingNode, INode duplicate)
+        {
+            var features = existingNode.GetFeature<CdpEntryItemList>(360);
+            var existingNodeFeature = features.Value;
+            var features1 = duplicate.GetFeature<CdpEntryItemList>(360);
+            var duplicateFeature = features1.Value;
+
+            return existingNodeFeature.AddRange(duplicateFeature);
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ",
+                this
+                .Select(it => it.ToString()));
+        }
+
+        public int GetHash()
+        {
+            return ComputeHashBySum();
+        }
+    }
+}

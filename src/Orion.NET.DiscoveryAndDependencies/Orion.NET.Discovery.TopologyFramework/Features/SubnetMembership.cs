@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Linq;
+using ValteMex.Orion.Topology.Framework.Common;
+using ValteMex.Orion.Topology.Framework.Common.Collections;
+using ValteMex.Orion.Topology.Framework.Engine;
+
+namespace ValteMex.Orion.Topology.Framework.Features
+{
+    public sealed class SubnetMembership : HashSetBasedFeature<Subnet>, IFeatureMerge
+    {
+        public override int FeatureID
+        {
+            get { return 280; }
+        }
+
+        public bool Merge(INode existingNode, INode duplicate)
+        {
+            var eExisting = existingNode.GetFeature<SubnetMembership>(this.FeatureID);
+            var eDuplicate = duplicate.GetFeature<SubnetMembership>(this.FeatureID);
+            return eExisting.Value.AddRange(eDuplicate.Value);
+        }
+
+        #region Formatting
+        public override string ToString()
+        {
+            return this.Select(it => it.ToString()).Aggregate((string a, string b) => a + ", " + b);
+        }
+
+        public int GetHash()
+        {
+            return ComputeHashBySum();
+        }
+        #endregion
+    }
+}

@@ -64,16 +64,16 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
             /// <param name="node"></param>
             public bool AddFeatures(INode node)
             {
-                var thisSysname = node.GetFeature<Sysname>(Feature.Sysname);
+                var thisSysname = node.GetFeature<Sysname>(NodeFeatures.Sysname);
 
                 var changed = false;
 
                 var neighors = ipToSysname.GetValuesForDestinationWithNullCheck(thisSysname.GetValueOrDefault());
-                var ipList = node.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
+                var ipList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 changed |= ipList.AddRange(neighors);
 
                 // We assume configured management address of the node
-                var ips = node.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
+                var ips = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 var names = ipToSysname.GetDistinctValuesForSourceKeys(ips);
                 if(names.Count > 1) {
                     log.WarnFormat("Found more than one Sysname for node {0}.", node.Id);
@@ -107,7 +107,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
             /// <param name="node"></param>
             public bool AddFeatures(INode node)
             {
-                var thisNodeId = node.GetFeature<NodeID>(Feature.NodeID);
+                var thisNodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
 
                 var changed = false;
 

@@ -53,13 +53,13 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             public bool AddFeatures(INode node)
             {
                 // find relevant mapping entries to add
-                var nodeId = node.GetFeature<NodeID>(Feature.NodeID);
+                var nodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if (nodeId.IsNone)
                 {
                     return false;
                 }
 
-                var featureValue = node.GetFeature<InterfaceAddressList>(Feature.InterfaceAddressList);
+                var featureValue = node.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
                 featureValue = featureValue.MakeIfNone(() => new InterfaceAddressList());
 
                 bool changed = false;
@@ -89,9 +89,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             /// <param name="node"></param>
             public bool AddFeatures(INode node)
             {
-                var ipList = node.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
+                var ipList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
-                var featureValue = node.GetFeature<InterfaceAddressList>(Feature.InterfaceAddressList);
+                var featureValue = node.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
                 featureValue = featureValue.MakeIfNone(() => new InterfaceAddressList());
 
                 // find relevant mapping entries to add

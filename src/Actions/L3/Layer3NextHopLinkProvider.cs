@@ -35,8 +35,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
         {
             // Node knows its IP addresses,
             // add map to find the node from IP address
-            var sharedIpList = nodeInfo.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
-            var interfaceAddresses = nodeInfo.GetFeature<InterfaceAddressList>(Feature.InterfaceAddressList);
+            var sharedIpList = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
+            var interfaceAddresses = nodeInfo.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
             var interfaceAddressesIPs =
                 interfaceAddresses.ToSequence()
                 .Where(it => !it.IP.IsLoopback() && !it.IP.IsEmpty())
@@ -56,7 +56,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
         public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
         {
             // if we don't have route table, we cannot generate links
-            var routeTable = nodeInfo.GetFeature<RouteTableEntryList>(Feature.RouteTable);
+            var routeTable = nodeInfo.GetFeature<RouteTableEntryList>(NodeFeatures.RouteTable);
             if (routeTable.IsNone) {
                 return Enumerable.Empty<ILinkTo>();
             }
@@ -86,7 +86,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             }
 
             // if we don't have route table, we cannot detect additional nodes
-            var routeTable = nodeInfo.GetFeature<RouteTableEntryList>(Feature.RouteTable);
+            var routeTable = nodeInfo.GetFeature<RouteTableEntryList>(NodeFeatures.RouteTable);
             if (routeTable.IsNone) {
                 return Maybe.None<INode>();
             }
@@ -95,7 +95,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
                 if (!nodeByIpAddress.ContainsKey(entry.NextHop)) {
                     // if address is unknown, provide new node and declare it present in proposed IP list
                     var node = nodeFactory.Create();
-                    var ipAddresses = node.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
+                    var ipAddresses = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                     ipAddresses.Add(entry.NextHop);
                     return Maybe.Some(node);
                 }
@@ -107,7 +107,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
 
         public void RejectDuplicate(INode existingNode, INode duplicate)
         {
-            var duplicateIPAddressList = duplicate.GetFeature<IpAddressList>(Feature.IpAddressList).Value;
+            var duplicateIPAddressList = duplicate.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
             foreach(var ipAddress in duplicateIPAddressList) {
                 nodeByIpAddress[ipAddress] = existingNode.Id;
             }

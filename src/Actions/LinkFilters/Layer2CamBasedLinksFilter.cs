@@ -630,7 +630,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkFilters
 				var nodesWithBridgeCamTable = 
 					ObjectExtension.ToReadOnlySet(
 					                                 nodeRepository.AllNodes()
-						.Where(it => it.HasFeature(SysObjectId.Bridge))
+						.Where(it => it.HasFeature(NodeFeatures.CamTable))
 						.Select(it => it.Id));
 
 				var linksWhereTargetHasCamTable = allLayer2CamLinks.Where(it => nodesWithBridgeCamTable.Contains(it.TargetNodeId));

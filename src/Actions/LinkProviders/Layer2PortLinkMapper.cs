@@ -195,17 +195,17 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private IEnumerable<ILinkTo> GetLinks(INode source, INode target)
 			{
-				Maybe<StpBridgeIDList> loccalBridgeIds = source.GetFeature<StpBridgeIDList>(FeatureID.StpBridgeID);
-				Maybe<StpBridgeIDList> targetIds = target.GetFeature<StpBridgeIDList>(FeatureID.StpBridgeID);
+				Maybe<StpBridgeIDList> loccalBridgeIds = source.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID);
+				Maybe<StpBridgeIDList> targetIds = target.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID);
 
 				if (loccalBridgeIds.IsNone || targetIds.IsNone)
 					return Enumerable.Empty<ILinkTo>();
 
-				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
-				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
 				var links = linksByBridgeId.GetDistinctValuesForSourceKeys(loccalBridgeIds.Value);
 
@@ -256,14 +256,14 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private IEnumerable<ILinkTo> GetLinks(INode source, INode target)
 			{
-				IpAddressList sourceIps = source.GetFeature<IpAddressList>(FeatureID.IpAddress).Value;
-				IpAddressList targetIps = target.GetFeature<IpAddressList>(FeatureID.IpAddress).Value;
+				IpAddressList sourceIps = source.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
+				IpAddressList targetIps = target.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
-				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
-				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
 				var links = linksByIp.GetDistinctValuesForSourceKeys(sourceIps);
 
@@ -314,18 +314,18 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private IEnumerable<ILinkTo> GetLinks(INode source, INode target)
 			{
-				Maybe<NodeID> sourceNodeId = source.GetFeature<NodeID>(FeatureID.NodeID);
+				Maybe<NodeID> sourceNodeId = source.GetFeature<NodeID>(NodeFeatures.NodeID);
 
 				if (sourceNodeId.IsNone)
 					return Enumerable.Empty<ILinkTo>();
 
-				IpAddressList targetIps = target.GetFeature<IpAddressList>(FeatureID.IpAddress).Value;
+				IpAddressList targetIps = target.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
-				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
-				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
 				var links = linksByNode.GetValuesForKey(sourceNodeId.Value);
 
@@ -376,14 +376,14 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private IEnumerable<ILinkTo> GetLinks(INode source, INode target)
 			{
-				Maybe<Sysname> sourceSysname = source.GetFeature<Sysname>(FeatureID.Sysname);
-				IpAddressList targetIps = target.GetFeature<IpAddressList>(FeatureID.IpAddress).Value;
+				Maybe<Sysname> sourceSysname = source.GetFeature<Sysname>(NodeFeatures.Sysname);
+				IpAddressList targetIps = target.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
-				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> sourceInterfaceIndexMap = source.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
-				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(FeatureID.PortInterfaceMap);
-				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(FeatureID.InterfaceIndexMap);
+				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
 				var links = linksBySysname.GetValuesForKey(sourceSysname);
 

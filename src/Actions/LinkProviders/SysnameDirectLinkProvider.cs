@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValteMex.Orion.Topology.Framework.Actions.EquapmentCheckDecorators;
-using ValteMex.Orion.Topology.Framework.Actions.NewNodeAcceptors;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
 using ValteMex.Orion.Topology.Framework.Engine;

@@ -43,7 +43,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
             public void Actualize(INode nodeInfo)
             {
-                var ipAddresses = nodeInfo.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList).Value;
+                var ipAddresses = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 this.nodesByIp.AddRange(ipAddresses);
                 ipAddresses.ForEachItem(it => this.inputAddresses.Remove(it));
             }
@@ -60,7 +60,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                     return Maybe.None<INode>();
 
                 var newNode = nodeFactory.Create();
-                newNode.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList).Value.Add(ipAddress);  
+                newNode.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value.Add(ipAddress);  
                 if (this.generateUniqueNodeId)
                 {
                     var intId = this.uniqueCounter.Get();
@@ -100,7 +100,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
             public void Actualize(INode nodeInfo)
             {
-                var nodeID = nodeInfo.GetFeature<NodeID>(WorkingFeaturesEnum.SysName);
+                var nodeID = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if (nodeID.HasValue)
                 {
                     this.nodesByNodeId.Add(nodeID.Value);

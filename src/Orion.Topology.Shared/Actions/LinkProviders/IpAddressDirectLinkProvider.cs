@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Common.Tracing;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 using ValteMex.Orion.Topology.Framework.Links;
@@ -54,18 +53,18 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
             private void ActualizeForId(INode nodeInfo, NID nodeId)
             {
-                var sysname = nodeInfo.GetFeature<NodeID>(WorkingFeaturesEnum.SysName);
+                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if (sysname.HasValue)
                 {
                     this.nodesByNodeId.Add(sysname.Value, nodeId);
                 }
-                var nodeIps = nodeInfo.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList).Value;
+                var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 this.nodesByIp.AddRange(nodeIps, it => it, it => nodeId);
             }
             public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
             {
-                var sysname = nodeInfo.GetFeature<NodeID>(WorkingFeaturesEnum.SysName);
-                var nodeIps = nodeInfo.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList).Value;
+                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
+                var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 var sameNodesLookedUpById = new HashSet<NID>();
                 var sysnamesIps = this.nodeIdToIp.GetValuesForSource(sysname);
@@ -85,8 +84,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 if (!this.generateNewNodes)
                     return Maybe.None<INode>();
 
-                var sysname = nodeInfo.GetFeature<NodeID>(WorkingFeaturesEnum.SysName);
-                var nodeIps = nodeInfo.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList).Value;
+                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
+                var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 
                 var nodeSysnamesIps = this.nodeIdToIp.GetValuesForSource(sysname);
@@ -94,7 +93,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 if (notInDictIp != null)
                 {
                     var newNode = this.nodeFactory.Create();
-                    var ipLink = newNode.GetFeature<IpAddressList>(WorkingFeaturesEnum.IpAddressList);
+                    var ipLink = newNode.GetFeature<IpAddressList>(NodeFeatures.IpAddressList);
                     ipLink.Value.Add(notInDictIp);
                     return Maybe.Some(newNode);
                 }

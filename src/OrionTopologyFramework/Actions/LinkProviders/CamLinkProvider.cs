@@ -1,6 +1,5 @@
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Common.StringOperations;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 using ValteMex.Orion.Topology.Framework.Links;
@@ -36,9 +35,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 			}
 			void ActualizeForId(INode nodeInfo, NID nodeId)
 			{
-				var topo = nodeInfo.GetFeature<MacAddressList>(NodeFeatureID.MacAddressList);
+				var topo = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList);
 				nodesByMac.AddRange(topo.Value, it => it, it => nodeId);
-				var baseBridgeAddr = nodeInfo.GetFeature<BaseBridgeAddress>(NodeFeatureID.SpanningTree | NodeFeatureID.BaseBridgeAddress);
+				var baseBridgeAddr = nodeInfo.GetFeature<BaseBridgeAddress>(NodeFeatures.BaseBridgeAddress);
 				if (baseBridgeAddr.HasValue)
 				{
 					nodesByMac.Add(baseBridgeAddr.Value.ToMAC(), nodeId);
@@ -47,14 +46,14 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
 			{
-				var camMaybe = nodeInfo.GetFeature<CamTable>(NodeFeatureID.L2CamTable);
+				var camMaybe = nodeInfo.GetFeature<CamTable>(NodeFeatures.CamTable);
 				if (camMaybe.IsNone)
 				{
 					return Enumerable.Empty<ILinkTo>();
 				}
 
-				var portIDToPortInterfaceConverter = nodeInfo.GetFeature<PortInterfaceMap>(NodeFeatureID.PortInterfaceMap);
-				var ifIndexToPortInterfaceConverter = nodeInfo.GetFeature<InterfaceIndexMap>(NodeFeatureID.InterfaceIndexMap);
+				var portIDToPortInterfaceConverter = nodeInfo.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
+				var ifIndexToPortInterfaceConverter = nodeInfo.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
 				var links = new List<Layer2CamBasedLinkTo>(camMaybe.Value.GetRecordsCount());
 				foreach (var port in camMaybe.Value.GetPorts())

@@ -27,7 +27,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
         #region IFeatureProvider Members
         public bool AddFeatures(INode node)
         {
-            Maybe<RouteTableEntryList> routeTableEntries = node.GetFeature<RouteTableEntryList>(EngineConstants.RouteTable);
+            Maybe<RouteTableEntryList> routeTableEntries = node.GetFeature<RouteTableEntryList>(NodeFeatures.RouteTable);
             if (routeTableEntries.IsNone || routeTableEntries.Value.IsEmpty())
             {
                 return false;
@@ -40,7 +40,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
                 return false;
             }
             Maybe<SubnetGateway> subnetGateway = 
-                node.GetFeature<SubnetGateway>(EngineConstants.SubnetGateway).MakeIfNone(()=>new SubnetGateway());
+                node.GetFeature<SubnetGateway>(NodeFeatures.SubnetGateway).MakeIfNone(()=>new SubnetGateway());
             
             bool added = subnetGateway.Value.AddRange(subnetsFromRouteTable);
 

@@ -27,13 +27,13 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
         #region IFeatureProvider Members
         public bool AddFeatures(INode node)
         {
-            Maybe<InterfaceAddressList> interfaceAddressesOfNode = node.GetFeature<InterfaceAddressList>(EngineConstants.InterfaceAddressTable);
+            Maybe<InterfaceAddressList> interfaceAddressesOfNode = node.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
             if (interfaceAddressesOfNode.IsNone || interfaceAddressesOfNode.Value.IsEmpty())
             {
                 return false;
             }
             Maybe<SubnetMembership> subnetMembership = 
-                node.GetFeature<SubnetMembership>(EngineConstants.SubnetMembership).MakeIfNone(()=>new SubnetMembership());
+                node.GetFeature<SubnetMembership>(NodeFeatures.SubnetMembership).MakeIfNone(()=>new SubnetMembership());
             
             IEnumerable<Subnet> subnetsFromInterfaceAddressList = from it in interfaceAddressesOfNode.Value select it.GetSubnet();
             bool added = subnetMembership.Value.AddRange(subnetsFromInterfaceAddressList);

@@ -87,17 +87,17 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private void ActualizeForId(INode nodeInfo, NID nodeId)
 			{
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
 				nodesByBridge.AddRange(bridgeIdList, it => it, _ => nodeId);
 
-				MacAddressList macAddresses = nodeInfo.GetFeature<MacAddressList>(FeatureId.MacAddressList).Value;
+				MacAddressList macAddresses = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 				nodesByMac.AddRange(macAddresses, it => it, _ => nodeId);
 			}
 			
 			public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
 			{
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
-				var macAddresses = nodeInfo.GetFeature<MacAddressList>(FeatureId.MacAddressList).Value;
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var macAddresses = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 				var nodeIds = new HashSet<NID>();
 				
 				// scan all neighbors as seen from current node:
@@ -123,19 +123,19 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				}
 				
 				// first try using STP_BRIDGE_ID candidates:
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
 				var macCandidates = idToMac.GetValuesForSourceKeys(bridgeIdList);
 				var macCandidate = macCandidates.FirstOrDefault(it => nodesByMac.DoesNotContainKey(it));
 				
 				if (macCandidate != null) {
 					var newNode = nodeFactory.Create();
-					var list = newNode.GetFeature<MacAddressList>(FeatureId.MacAddressList).Value;
+					var list = newNode.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 					list.Add(macCandidate);	
 					return Maybe.Some(newNode);
 				}
 				
 				// then try using MAC_ADDRESS candidates:
-				var macAddresses = nodeInfo.GetFeature<MacAddressList>(FeatureId.MacAddressList).Value;
+				var macAddresses = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 				var bridgeCandidates = idToMac.GetValuesForDestinationKeys(macAddresses);
 				var bridgeCandidate = bridgeCandidates.FirstOrDefault(it => nodesByBridge.DoesNotContainKey(it));
 				
@@ -197,13 +197,13 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private void ActualizeForId(INode nodeInfo, NID nodeId)
 			{
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
 				nodesByBridge.AddRange(bridgeIdList, it => it, _ => nodeId);
 			}
 			
 			public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
 			{
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
 				var nodeIds = new HashSet<NID>();
 				
 				// scan all neighbors as seen from current node:
@@ -229,7 +229,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				}
 				
 				// first try using STP_BRIDGE_ID candidates:
-				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(FeatureId.StpBridgeIDList).ToSequence<StpBridgeIDList, StpBridgeID>();
+				var bridgeIdList = nodeInfo.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID).ToSequence<StpBridgeIDList, StpBridgeID>();
 				var candidates1 = idToId.GetValuesForSourceKeys(bridgeIdList);
 				var candidate1 = candidates1.FirstOrDefault(it => nodesByBridge.DoesNotContainKey(it));
 				

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using ValteMex.Orion.Topology.Framework.Actions.FeatureProviders;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Common.Comparing;
-using ValteMex.Orion.Topology.Framework.Common.Objects;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 
@@ -61,11 +59,11 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
 			public bool AddFeatures(INode node)
 			{
-				var nodeID = node.GetFeature<NodeID>(NodeID.PropertyId);
+				var nodeID = node.GetFeature<NodeID>(NodeFeatures.NodeID);
 				var items = ipToItem.GetValuesForKey(nodeID);
 				if (items.Count > 0)
 				{
-					var camTable = node.GetFeature<CamTable>(CamTable.PropertyId);
+					var camTable = node.GetFeature<CamTable>(NodeFeatures.CamTable);
 					camTable = camTable.MakeIfNone();
 					bool changed = camTable.Value.AddRange(items, it => it.Port, it => it.Mac);
 					if (changed)
@@ -92,13 +90,13 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
 			public bool AddFeatures(INode node)
 			{
-				var nodeIps = node.GetFeature<IpAddressList>(IpAddressList.PropertyId).Value;
+				var nodeIps = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 				var items = ipToItem.GetDistinctValuesForSourceKeys(nodeIps);
 				if (items.Count == 0)
 				{
 					return false;
 				}
-				var camTable = node.GetFeature<CamTable>(CamTable.PropertyId);
+				var camTable = node.GetFeature<CamTable>(NodeFeatures.CamTable);
 				camTable = camTable.MakeIfNone();
 				bool changed = camTable.Value.AddRange(items, it => it.Port, it => it.Mac);
 				if (changed)

@@ -5,7 +5,6 @@ using ValteMex.Logging;
 using ValteMex.Orion.Topology.Framework.Actions.FeatureProviders;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Common.Objects;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 
@@ -27,7 +26,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 			public bool AddFeatures(INode node)
 			{
 				bool changed = false;
-				var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(CdpDeviceIDList.PropertyId);
+				var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
 				IReadOnlySet<Sysname> sysnames = deviceIdToSysname.GetDistinctValuesForSourceKeys(cdpDeviceIDList.ToSequence());
 
 
@@ -41,7 +40,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 					changed |= node.SetFeatureIfMissing(sysnames.FirstOrDefault());
 				}
 
-				var sysnameFeature = node.GetFeature<Sysname>(Sysname.PropertyId);
+				var sysnameFeature = node.GetFeature<Sysname>(NodeFeatures.Sysname);
 				IReadOnlySet<CdpDeviceID> deviceIds = deviceIdToSysname.GetValuesForDestination(sysnameFeature);
 				cdpDeviceIDList = cdpDeviceIDList.MakeIfNone();
 				bool added = cdpDeviceIDList.Value.AddRange(deviceIds);
@@ -81,8 +80,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 			public bool AddFeatures(INode node)
 			{
 				bool changed = false;
-				var ips = node.GetFeature<IpAddressList>(IpAddressList.PropertyId).Value;
-				var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(CdpDeviceIDList.PropertyId);
+				var ips = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
+				var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
 				var ids = ipToDeviceId.GetDistinctValuesForSourceKeys(ips);
 				cdpDeviceIDList = cdpDeviceIDList.MakeIfNone();
 				changed |= cdpDeviceIDList.Value.AddRange(ids);
@@ -168,7 +167,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
 			public bool AddFeatures(INode node)
 			{
-				var nodeId = node.GetFeature<NodeID>(NodeID.PropertyId);
+				var nodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
 				if (nodeId.IsNone)
 				{
 					return false;
@@ -177,7 +176,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 				var deviceId = idToDeviceId.GetValueOrNull(nodeId.Value);
 				if (deviceId != null)
 				{
-					var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(CdpDeviceIDList.PropertyId);
+					var cdpDeviceIDList = node.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
 					cdpDeviceIDList = cdpDeviceIDList.MakeIfNone();
 					if (cdpDeviceIDList.Value.AddAndCheck(deviceId))
 					{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Common.Objects;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 
@@ -35,8 +34,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
 			public bool AddFeatures(INode node)
 			{
-				var ips = node.GetFeature<IpAddressList>(IpAddressList.PropertyId).Value;
-				var cdp = node.GetFeature<CdpEntryItemList>(CdpEntryItemList.PropertyId);
+				var ips = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
+				var cdp = node.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList);
 				cdp = cdp.MakeIfNone(() => new CdpEntryItemList());
 
 				bool changed = false;

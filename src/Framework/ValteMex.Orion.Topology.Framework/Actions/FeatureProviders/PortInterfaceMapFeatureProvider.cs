@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ValteMex.Orion.Topology.Framework.Actions.ActionParams;
-using ValteMex.Orion.Topology.Framework.Actions.Actions;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Data;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
-using ValteMex.Orion.Topology.Framework.Resolvers;
-using ValteMex.Orion.Topology.Framework.Common.Threading;
-using ValteMex.Orion.Topology.Framework.Common.Collections.ThreadSafe;
 
 namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 {

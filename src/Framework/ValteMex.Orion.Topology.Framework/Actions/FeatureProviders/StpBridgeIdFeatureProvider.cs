@@ -5,11 +5,8 @@ using System.Linq;
 using ValteMex.Logging;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
-using ValteMex.Orion.Topology.Framework.Data;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
-using ValteMex.Orion.Topology.Framework.Resolvers;
-using ValteMex.Orion.Topology.Framework.Common.Collections.ThreadSafe;
 
 namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 {

@@ -29,7 +29,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
             public bool AddFeatures(INode node)
             {
-                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(FeatureType.IpAddressList).Value;
+                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 
                 IReadOnlySet<T> features = ipToFeature.GetDistinctValuesForKeys(ipAddressList);

@@ -66,7 +66,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
             public bool AddFeatures(INode node)
             {
-                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(FeatureType.IpAddressList).Value;
+                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 IReadOnlySet<FeatureItem> features = ipToFeature.GetDistinctValuesForSourceKeys(ipAddressList);
 
@@ -75,7 +75,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
                     return false;
                 }
 
-                var indexMap = Maybe.MakeIfNone(node.GetFeature<InterfaceIndexMap>(FeatureType.InterfaceIndexMap));
+                var indexMap = Maybe.MakeIfNone(node.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap));
 
                 bool changed = indexMap.Value.AddRange(features, transformIfIndex, transformIfName);
 
@@ -101,7 +101,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
             public bool AddFeatures(INode node)
             {
-                Maybe<NodeID> nodeId = node.GetFeature<NodeID>(FeatureType.NodeId);
+                Maybe<NodeID> nodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if ( nodeId.IsNone)
                 {
                     return false;
@@ -114,7 +114,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
                     return false;
                 }
 
-                var indexMap = Maybe.MakeIfNone(node.GetFeature<InterfaceIndexMap>(FeatureType.InterfaceIndexMap));
+                var indexMap = Maybe.MakeIfNone(node.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap));
 
                 bool changed = indexMap.Value.AddRange(items, transformIfIndex, transformIfName);
 

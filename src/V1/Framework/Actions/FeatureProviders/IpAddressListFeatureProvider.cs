@@ -35,8 +35,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
             {
                 bool changed = false;
 
-                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(FeatureType.IpAddressList).Value;
-                MacAddressList macList = node.GetFeature<MacAddressList>(FeatureType.MacAddressList).Value;
+                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
+                MacAddressList macList = node.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 
                 if (allowMacToIp)
                 {
@@ -65,14 +65,14 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
             public bool AddFeatures(INode node)
             {
-                var nodeId = node.GetFeature<NodeID>(FeatureType.NodeId);
+                var nodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if ( nodeId.IsNone)
                 {
                     return false;
                 }
 
                 IReadOnlySet<IpAddress> values = idToIpAddress.GetValuesForKey(nodeId.Value);
-                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(FeatureType.IpAddressList).Value;
+                IpAddressList ipAddressList = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 return ipAddressList.AddRange(values);
             }
         }

@@ -26,8 +26,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
             public bool AddFeatures(INode node)
             {
                 bool changed = false;
-                var nodeId = node.GetFeature<NodeID>(FeatureType.NodeId);
-                MacAddressList macList = node.GetFeature<MacAddressList>(FeatureType.MacAddressList).Value;
+                var nodeId = node.GetFeature<NodeID>(NodeFeatures.NodeID);
+                MacAddressList macList = node.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value;
 
                 if (nodeId.HasValue)
                 {

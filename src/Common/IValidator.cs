@@ -1,0 +1,7 @@
+namespace ValteMex.Orion.Topology.Framework.Common
+{
+    public interface IValidator<T>
+    {
+        T Check(T item);
+    }
+}

@@ -1,0 +1,6 @@
+namespace ValteMex.Orion.Topology.Framework.Engine
+{
+    public interface ILayer3LinkTo : ILinkTo
+    {
+    }
+}

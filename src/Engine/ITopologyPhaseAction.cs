@@ -1,0 +1,6 @@
+namespace ValteMex.Orion.Topology.Framework.Engine
+{
+    public interface ITopologyPhaseAction
+    {
+    }
+}

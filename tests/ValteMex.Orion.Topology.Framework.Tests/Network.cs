@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+using ValteMex.Orion.Topology.Framework.Engine;
+using ValteMex.Orion.Topology.Framework.Features;
+
+namespace ValteMex.Orion.Topology.Framework.Tests
+{
+    // small helpers that build a calculation the way a caller does and read its result
+    internal static class Network
+    {
+        public static IpAddress Ip(string address)
+        {
+            return IpAddress.TryCreate(address);
+        }
+
+        public static MacAddress Mac(string address)
+        {
+            return MacAddress.TryCreate(address);
+        }
+
+        public static List<INode> Run(NodeFactory factory, TopologyPhase phase,
+            IEnumerable<IFeatureProvider> featureProviders, params IDuplicateDetector[] detectors)
+        {
+            var configuration = new TopologyConfiguration(factory, new[] { phase }, detectors, featureProviders);
+            return TopologyEngine.Create().CalculateTopology(configuration).Nodes.ToList();
+        }
+
+        public static string Name(this INode node)
+        {
+            var sysname = node.GetFeature<Sysname>(NodeFeatures.Sysname);
+            return sysname.HasValue ? sysname.Value.ToString() : null;
+        }
+
+        public static INode Named(this IEnumerable<INode> nodes, string sysname)
+        {
+            return nodes.Single(it => it.Name() == sysname);
+        }
+
+        public static INode WithIp(this IEnumerable<INode> nodes, string address)
+        {
+            return nodes.Single(it => it.Ips().Contains(address));
+        }
+
+        public static string[] Ips(this INode node)
+        {
+            return node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value.Select(it => it.ToString()).OrderBy(it => it).ToArray();
+        }
+
+        public static NID[] LinkedTo<TLink>(this INode node) where TLink : ILinkTo
+        {
+            return node.GetLinksOfType<TLink>().Select(it => it.TargetNodeId).OrderBy(it => it).ToArray();
+        }
+    }
+}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ValteMex.Orion.Topology.Framework.Actions.LinkProviders;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 
@@ -16,6 +17,28 @@ namespace ValteMex.Orion.Topology.Framework.Tests
         public static MacAddress Mac(string address)
         {
             return MacAddress.TryCreate(address);
+        }
+
+        public static NodeID Id(int nodeId)
+        {
+            return NodeID.TryCreate(nodeId);
+        }
+
+        public static TopologyPhase Seed(NodeFactory factory, params int[] nodeIds)
+        {
+            var phase = TopologyPhase.Create("discovery", 1);
+            phase.AddDirectLinkProviders(InitLinkProvider.CreateByNodeID("seeds", factory, nodeIds.Select(Id)));
+            return phase;
+        }
+
+        public static INode NewNode(this NodeFactory factory, params IFeature[] features)
+        {
+            var node = factory.Create();
+            foreach (var feature in features)
+            {
+                node.SetFeature(feature);
+            }
+            return node;
         }
 
         public static List<INode> Run(NodeFactory factory, TopologyPhase phase,
@@ -41,9 +64,24 @@ namespace ValteMex.Orion.Topology.Framework.Tests
             return nodes.Single(it => it.Ips().Contains(address));
         }
 
+        public static INode WithId(this IEnumerable<INode> nodes, int nodeId)
+        {
+            return nodes.Single(it => it.GetFeature<NodeID>(NodeFeatures.NodeID).Value.Value == nodeId);
+        }
+
+        public static T Feature<T>(this INode node)
+        {
+            return node.GetFeature<T>().Value;
+        }
+
+        public static string[] Texts<T>(this IEnumerable<T> items)
+        {
+            return items.Select(it => it.ToString()).OrderBy(it => it).ToArray();
+        }
+
         public static string[] Ips(this INode node)
         {
-            return node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value.Select(it => it.ToString()).OrderBy(it => it).ToArray();
+            return node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value.Texts();
         }
 
         public static NID[] LinkedTo<TLink>(this INode node) where TLink : ILinkTo

@@ -75,7 +75,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.DuplicateDetectors
                 if (nodesByIp.ContainsKey(ipAddress))
                 {
                     if (nodesByIp[ipAddress].IsEqual(node.Id))
-                        return;
+                        continue;
 
                     log.ErrorFormat("IpAddress '{0}' already registered for node {1}. Proposed node {2} rejected.",
                                     ipAddress, nodesByIp[ipAddress], node.Id);

@@ -77,7 +77,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.DuplicateDetectors
                 if (nodesByIp.ContainsKey(ipAddress))
                 {
                     if (nodesByIp[ipAddress].IsEqual(node.Id))
-                        return;
+                        continue;
 
                     log.WarnFormat(
                         "IpAddress '{0}' already registered for node {1}. Proposed node {2} rejected.",                                    

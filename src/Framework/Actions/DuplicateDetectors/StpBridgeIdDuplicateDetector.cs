@@ -54,7 +54,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.DuplicateDetectors
                 if (nodesByBridgeId.ContainsKey(convertedBridgeId))
                 {
                     if (nodesByBridgeId[convertedBridgeId].IsEqual(node.Id))
-                        return;
+                        continue;
 
                     log.ErrorFormat("StpBridgeID '{0}' already registered for node {1}. Proposed node {2} rejected.", stpBridgeID, nodesByBridgeId[convertedBridgeId], node.Id);
 

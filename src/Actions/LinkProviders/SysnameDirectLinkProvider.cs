@@ -205,7 +205,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 if (newIp != null)
                 {
                     var newNode = nodeFactory.Create();
-                    var ipsFeature = nodeInfo.GetFeature<IpAddressList>();
+                    var ipsFeature = newNode.GetFeature<IpAddressList>();
                     ipsFeature.Value.Add(newIp);
                     return Maybe.Some(newNode);
                 }

@@ -4,7 +4,7 @@ using ValteMex.Orion.Topology.Framework.Engine;
 
 namespace ValteMex.Orion.Topology.Framework.Features
 {
-	public sealed class IpAddressList : HashSetBasedFeature<IpAddress>, IFeatureMerge
+	public sealed class IpAddressList : HashSetBasedFeature<IpAddress>, IFeatureMerge, IGetHash
 	{
 		public IpAddressList()
 		{

@@ -4,7 +4,7 @@ using ValteMex.Orion.Topology.Framework.Engine;
 
 namespace ValteMex.Orion.Topology.Framework.Features
 {
-	public sealed class MacAddressList : HashSetBasedFeature<MacAddress>, IFeatureMerge
+	public sealed class MacAddressList : HashSetBasedFeature<MacAddress>, IFeatureMerge, IGetHash
 	{
 		public override int FeatureID
 		{

@@ -6,7 +6,7 @@ using ValteMex.Orion.Topology.Framework.Engine;
 
 namespace ValteMex.Orion.Topology.Framework.Features
 {
-    public sealed class RouteTableEntryList : HashSetBasedFeature<RouteTableEntry>, IFeatureMerge
+    public sealed class RouteTableEntryList : HashSetBasedFeature<RouteTableEntry>, IFeatureMerge, IGetHash
     {
         public override int FeatureID
         {

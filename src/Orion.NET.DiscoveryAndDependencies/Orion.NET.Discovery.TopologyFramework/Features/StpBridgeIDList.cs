@@ -7,7 +7,7 @@ using ValteMex.Orion.Topology.Framework.Engine;
 
 namespace ValteMex.Orion.Topology.Framework.Features
 {
-    public sealed class StpBridgeIDList : HashSetBasedFeature<StpBridgeID>, IFeatureMerge
+    public sealed class StpBridgeIDList : HashSetBasedFeature<StpBridgeID>, IFeatureMerge, IGetHash
     {
         public override int FeatureID
         {

@@ -6,7 +6,7 @@ using ValteMex.Orion.Topology.Framework.Engine;
 
 namespace ValteMex.Orion.Topology.Framework.Features
 {
-    public sealed class SubnetMembership : HashSetBasedFeature<Subnet>, IFeatureMerge
+    public sealed class SubnetMembership : HashSetBasedFeature<Subnet>, IFeatureMerge, IGetHash
     {
         public override int FeatureID
         {

@@ -56,7 +56,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
                 if (sysname.HasValue)
                 {
-                    this.nodesByNodeId.Add(sysname.Value, nodeId);
+                    this.nodesByNodeId[sysname.Value] = nodeId;
                 }
                 var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 this.nodesByIp.AddRange(nodeIps, it => it, it => nodeId);

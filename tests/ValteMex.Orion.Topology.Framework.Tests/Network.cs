@@ -44,7 +44,13 @@ namespace ValteMex.Orion.Topology.Framework.Tests
         public static List<INode> Run(NodeFactory factory, TopologyPhase phase,
             IEnumerable<IFeatureProvider> featureProviders, params IDuplicateDetector[] detectors)
         {
-            var configuration = new TopologyConfiguration(factory, new[] { phase }, detectors, featureProviders);
+            return Run(factory, new[] { phase }, featureProviders, detectors);
+        }
+
+        public static List<INode> Run(NodeFactory factory, TopologyPhase[] phases,
+            IEnumerable<IFeatureProvider> featureProviders, params IDuplicateDetector[] detectors)
+        {
+            var configuration = new TopologyConfiguration(factory, phases, detectors, featureProviders);
             return TopologyEngine.Create().CalculateTopology(configuration).Nodes.ToList();
         }
 

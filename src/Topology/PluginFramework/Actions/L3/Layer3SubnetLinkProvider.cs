@@ -9,7 +9,7 @@ using ValteMex.Orion.Topology.Framework.Links;
 
 namespace ValteMex.Orion.Topology.Framework.Actions.L3
 {
-    public sealed class Layer3SubnetLinkProvider : ILinkProvider
+    public sealed class Layer3SubnetLinkProvider : ILinkProvider, ITopologyPhaseActionInit
     {
         public static ILinkProvider Create()
 		{

@@ -103,11 +103,6 @@ namespace ValteMex.Orion.Topology.Framework.Engine
             {
                 factory.nodes.Remove(Id);
             }
-
-            public override string ToString()
-            {
-                return "Node " + Id;
-            }
         }
     }
 }

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using ValteMex.Orion.Topology.Framework.Actions.DuplicateDetectors;
 using ValteMex.Orion.Topology.Framework.Actions.FeatureProviders;
 using ValteMex.Orion.Topology.Framework.Actions.LinkProviders;
+using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Engine;
 using ValteMex.Orion.Topology.Framework.Features;
 using ValteMex.Orion.Topology.Framework.Links;
@@ -32,6 +34,56 @@ namespace ValteMex.Orion.Topology.Framework.Tests
             Assert.Equal(new[] { "10.0.0.3" }, r1.Ips());
             Assert.Equal(new[] { r1.Id }, sw1.LinkedTo<Layer2DirectLinkTo>());
             Assert.Equal(new[] { sw1.Id }, r1.LinkedTo<Layer2DirectLinkTo>());
+        }
+
+        [Fact]
+        public void CalculateTopology_StopsRunawayProvidersAtTheSettingsLimits()
+        {
+            var factory = new NodeFactory();
+            var runaway = new RunawayProvider(factory);
+            var phase = Seed(factory, 1, 2);
+            phase.AddDirectLinkProviders(runaway);
+            var settings = new TopologySettings { MaxIdenticalHashesForNewNodes = 2, MaxNewNodesGeneratedByLinkProvider = 3, MaxIterationForFeatureProviders = 5 };
+            var configuration = new TopologyConfiguration(factory, new[] { phase }, new IDuplicateDetector[0], new[] { runaway }, settings);
+
+            var nodes = TopologyEngine.Create().CalculateTopology(configuration).Nodes;
+
+            // two empty nodes from the first seed (then the same hash again), one from the second (then the count)
+            Assert.Equal(5, nodes.Count());
+            Assert.Equal(5 * 5, runaway.FeatureCalls);
+        }
+
+        // proposes an empty node for every seed, again and again, and always claims to add a feature
+        private sealed class RunawayProvider : ILinkProvider, IFeatureProvider
+        {
+            private readonly NodeFactory factory;
+
+            public RunawayProvider(NodeFactory factory)
+            {
+                this.factory = factory;
+            }
+
+            public int FeatureCalls { get; private set; }
+
+            public bool CanGenerateNodes => true;
+
+            public void Actualize(INode nodeInfo)
+            {
+            }
+
+            public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo) => new ILinkTo[0];
+
+            public Maybe<INode> GetNewNode(INode nodeInfo) => nodeInfo.HasFeature(NodeFeatures.NodeID) ? Maybe.Some(factory.Create()) : Maybe.None<INode>();
+
+            public void RejectDuplicate(INode existingNode, INode duplicate)
+            {
+            }
+
+            public bool AddFeatures(INode node)
+            {
+                FeatureCalls++;
+                return true;
+            }
         }
     }
 }

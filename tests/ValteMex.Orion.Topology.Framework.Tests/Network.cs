@@ -65,11 +65,6 @@ namespace ValteMex.Orion.Topology.Framework.Tests
             return nodes.Single(it => it.Name() == sysname);
         }
 
-        public static INode WithIp(this IEnumerable<INode> nodes, string address)
-        {
-            return nodes.Single(it => it.Ips().Contains(address));
-        }
-
         public static INode WithId(this IEnumerable<INode> nodes, int nodeId)
         {
             return nodes.Single(it => it.GetFeature<NodeID>(NodeFeatures.NodeID).Value.Value == nodeId);

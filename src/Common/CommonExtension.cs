@@ -9,7 +9,7 @@ namespace ValteMex.Orion.Topology.Framework.Common
         public static bool IsEqual<T>(this T item, T other)
             where T : IEquatable<T>
         {
-            return item != null && other != null && item.Equals(other);
+            return item != null && other != null && (ReferenceEquals(item, other) || item.Equals(other));
         }
 
         public static bool IsNull<T>(this T item)

@@ -20,7 +20,7 @@ namespace ValteMex.Orion.Topology.Framework.Tests
         {
             var factory = new NodeFactory();
             var neighbours = Entries(new CdpEntry { DeviceId = "r1.corp", IpAddress = "10.0.0.9", CacheVersion = "IOS 15" },
-                new CdpEntry { DeviceId = "broken", IpAddress = null });
+                new CdpEntry { DeviceId = "sw9.corp", IpAddress = "10.0.0.8" }, new CdpEntry { DeviceId = "broken", IpAddress = null });
             var providers = new IFeatureProvider[]
             {
                 IpAddressListFeatureProvider.CreateByNodeId(new[] { (1, "10.0.0.1") }, it => Id(it.Item1), it => Ip(it.Item2)),
@@ -34,7 +34,9 @@ namespace ValteMex.Orion.Topology.Framework.Tests
 
             Assert.Equal("sw1", nodes.WithId(1).Name());
             Assert.Equal(new[] { "sw1.corp" }, nodes.WithId(1).Feature<CdpDeviceIDList>().Texts());
-            Assert.Equal(new[] { "DeviceId: r1.corp IpAddress: 10.0.0.9 System Description: IOS 15" }, nodes.WithId(1).Feature<CdpEntryItemList>().Texts());
+            Assert.Equal(new[] { "DeviceId: r1.corp IpAddress: 10.0.0.9 System Description: IOS 15", "DeviceId: sw9.corp IpAddress: 10.0.0.8 System Description: " },
+                nodes.WithId(1).Feature<CdpEntryItemList>().Texts());
+            Assert.False(providers[4].AddFeatures(nodes.WithId(1)));
             Assert.Equal("sw2", nodes.WithId(2).Name());
         }
 

@@ -50,9 +50,10 @@ namespace ValteMex.Orion.Topology.Framework.Tests
                 factory => Layer2PortLinkMapper.CreateIpToIp("lldp", factory, new[] { 1 }, it => Ip("10.0.0.1"), it => Ip("10.0.0.2"),
                     it => Layer2PortInfo.MakeFromIfName(IfName.TryCreate("gi1/3")), it => Port(4)),
                 factory => Layer2PortLinkMapper.CreateNodeIdToIp("node", factory, new[] { 1 }, it => Id(1), it => Ip("10.0.0.2"), it => Port(5), it => Port(6)),
-                factory => Layer2PortLinkMapper.CreateSysnameToIp("name", factory, new[] { 1 }, it => Sysname.TryCreate("sw1"), it => Ip("10.0.0.2"), it => Port(7), it => Layer2PortInfo.Unknown));
+                factory => Layer2PortLinkMapper.CreateSysnameToIp("name", factory, new[] { 1 }, it => Sysname.TryCreate("sw1"), it => Ip("10.0.0.2"), it => Port(7), it => Layer2PortInfo.Unknown),
+                factory => Layer2PortLinkMapper.CreateIpToIp("unknown far port", factory, new[] { 1 }, it => Ip("10.0.0.1"), it => Ip("10.0.0.2"), it => Port(8), it => Layer2PortInfo.Unknown));
 
-            var expected = new[] { "1/101/Gi1/1 > 2/202/Gi2/2", "3/103/gi1/3 > 4/204/Gi2/4", "5/105/Gi1/5 > 6/206/Gi2/6", "7/107/Gi1/7 > //" };
+            var expected = new[] { "1/101/Gi1/1 > 2/202/Gi2/2", "3/103/gi1/3 > 4/204/Gi2/4", "5/105/Gi1/5 > 6/206/Gi2/6", "7/107/Gi1/7 > //", "8/108/Gi1/8 > //" };
             Assert.Equal(expected, PortLinks(nodes.Named("sw1")));
             Assert.Equal(expected.Select(it => string.Join(" > ", it.Split(" > ").Reverse())).OrderBy(it => it), PortLinks(nodes.Named("sw2")));
             Assert.Single(nodes.Named("sw1").GetLinksOfType<Layer2DirectLinkTo>());

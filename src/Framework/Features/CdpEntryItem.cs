@@ -38,7 +38,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             }
             return IpAddress.IsEqual(other.IpAddress)
                 && DeviceId.IsEqual(other.DeviceId)
-                && CacheVersion.IsEqual(other.CacheVersion);
+                && string.Equals(CacheVersion, other.CacheVersion);
         }
 
         public override bool Equals(object obj)

@@ -189,6 +189,11 @@ namespace ValteMex.Orion.Topology.Framework.Tests
             var nodes = lab.Run(it => Layer2CamBasedLinksFilter.RemoveTransitiveLinksFromPureTargets());
 
             Assert.Equal(new[] { "sw1:1>sw2", "sw2:3>h12", "sw2:3>sw1", "sw2:5>h11" }, CamLinks(nodes));
+
+            var proxied = new Lab();
+            proxied.Cam.AddRange(new[] { (1, 7, 11), (1, 7, 12) });
+            nodes = proxied.Run(factory => Layer2CamBasedLinksFilter.CreateMovingLinksToVirtualNode(factory), it => Layer2CamBasedLinksFilter.RemoveTransitiveLinksFromPureTargets());
+            Assert.Equal(new[] { "proxy:>h11", "proxy:>h12", "sw1:7>proxy" }, CamLinks(nodes));
         }
 
         [Fact]

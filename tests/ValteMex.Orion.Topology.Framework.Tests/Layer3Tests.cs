@@ -92,6 +92,7 @@ namespace ValteMex.Orion.Topology.Framework.Tests
                 Assert.Equal(new[] { "10.1.0.0/24", "10.2.0.0/24" }, router.Feature<SubnetGateway>().Texts());
                 Assert.Equal(new[] { "10.1.0.0/24", "10.2.0.0/24" }, router.Feature<SubnetMembership>().Texts());
             }
+            Assert.Equal("", new RouteTableEntryList().ToString() + new SubnetGateway() + new SubnetMembership());
         }
 
         [Fact]

@@ -701,7 +701,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkFilters
 
 		sealed class RemoveTransitiveLinksFromPureTargetsImpl : INewLinksFilterEx, ITopologyPhaseActionInit
 		{
-			private static readonly Log log = new Log(string.Concat("ValteMex.Orion.Topology.Framework.LinkFilters.", typeof (RemoveByTransitiveConnection).Name));
+			private static readonly Log log = new Log(string.Concat("ValteMex.Orion.Topology.Framework.LinkFilters.", typeof (RemoveTransitiveLinksFromPureTargetsImpl).Name));
 			ILoggingConfiguration logCfg = LoggingConfiguration.CreateEmpty();
 			public void Filter(INodeRepository nodeRepository, NewNodeLinksManager newLinksManager)
 			{
@@ -755,6 +755,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkFilters
 					foreach(var link in x)
 					{
 						var srcId = link.SourceNodeId;
+						if (link.SourcePort.PortId == null)
+							continue;
 
                         var transitiveLinksValues = multimap.GetValuesForKey(ArithmeticHelper.CreateInt64(link.SourceNodeId.Value, link.SourcePort.PortId.Value));
                         var intersection = transitiveLinksValues.IsIntersection(targetConnections);

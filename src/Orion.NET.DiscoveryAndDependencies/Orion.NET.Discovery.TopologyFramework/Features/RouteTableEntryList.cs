@@ -23,7 +23,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
         #region Formatting
         public override string ToString()
         {
-            return this.Select(it => it.ToString()).Aggregate((string a, string b) => a + ", " + b);
+            return string.Join(", ", this.Select(it => it.ToString()));
         }
 
         public int GetHash()

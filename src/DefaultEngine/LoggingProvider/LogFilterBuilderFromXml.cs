@@ -136,6 +136,11 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 
         private static Func<T, bool> getSimpleFilter<T>(Func<string, string, string, Func<T, bool>> creator, XElement filter)
         {
+            if (filter.Attribute("factory") == null || filter.Attribute("filter") == null || filter.Attribute("parameters") == null)
+            {
+                throw new ArgumentException("Filter has to have factory, filter and parameters attributes.");
+            }
+
             string factoryName = filter.Attribute("factory").Value;
             string filterName = filter.Attribute("filter").Value;
             string filterParams = filter.Attribute("parameters").Value;

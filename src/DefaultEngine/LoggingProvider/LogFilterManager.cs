@@ -43,7 +43,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 			catch (Exception ex)
 			{
 				log.Error(String.Format("Error while retrieving filter {0} from factory {1}. Default node filter returned.",
-				                        filterName, factory), ex);
+				                        filterName, factoryName), ex);
 				return LogNodeFilters.NoNode();
 			}
 		}
@@ -72,7 +72,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 			catch (Exception ex)
 			{
 				log.Error(String.Format("Error while retrieving filter {0} from factory {1}. Default feature filter returned.",
-				                        filterName, factory), ex);
+				                        filterName, factoryName), ex);
 				return LogNodeFilters.NoFeature();
 			}
 		}
@@ -102,7 +102,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 			{
 				log.Error(
 					String.Format("Error while retrieving filter {0} from factory {1}. Default link filter returned.",
-					              filterName, factory), ex);
+					              filterName, factoryName), ex);
 				return LogNodeFilters.NoLinks();
 			}
 		}

@@ -23,7 +23,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
         #region Formatting
         public override string ToString()
         {
-            return string.Join(", ", this.Select(it => it.ToString()));
+            return string.Join(", ", this);
         }
 
         public int GetHash()

@@ -27,7 +27,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public int FeatureID
         {
-            get { return 300; }
+            get { return NodeFeatures.BaseBridgeAddress; }
         }
 
         public bool Equals(BaseBridgeAddress other)

@@ -19,14 +19,14 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public int FeatureID
         {
-            get { return 310;}
+            get { return NodeFeatures.CamTable;}
         }
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CamTable>(310);
+            var features = existingNode.GetFeature<CamTable>(NodeFeatures.CamTable);
             CamTable existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CamTable>(310);
+            var features1 = duplicate.GetFeature<CamTable>(NodeFeatures.CamTable);
             CamTable duplicateFeature = features1.Value;
 
             return existingNodeFeature.AddRange(duplicateFeature.portToMac.EnumeratePairs(), it => it.Key, it => it.Value);

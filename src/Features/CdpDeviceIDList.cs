@@ -7,14 +7,14 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 101; }
+            get { return NodeFeatures.CdpDeviceIDList; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CdpDeviceIDList>(101);
+            var features = existingNode.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
             CdpDeviceIDList existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CdpDeviceIDList>(101);
+            var features1 = duplicate.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
             CdpDeviceIDList duplicateFeature = features1.Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);

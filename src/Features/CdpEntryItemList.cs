@@ -9,14 +9,14 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 360; }
+            get { return NodeFeatures.CdpEntryItemList; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CdpEntryItemList>(360);
+            var features = existingNode.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList);
             var existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CdpEntryItemList>(360);
+            var features1 = duplicate.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList);
             var duplicateFeature = features1.Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);

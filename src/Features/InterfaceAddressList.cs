@@ -9,14 +9,14 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 260; }
+            get { return NodeFeatures.InterfaceAddressList; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<InterfaceAddressList>(260);
+            var features = existingNode.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
             var existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<InterfaceAddressList>(260);
+            var features1 = duplicate.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
             var duplicateFeature = features1.Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);

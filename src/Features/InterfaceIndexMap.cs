@@ -10,7 +10,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public int FeatureID
         {
-            get { return 251; }
+            get { return NodeFeatures.InterfaceIndexMap; }
         }
 
         private readonly BidirectionalMap<IfIndex, IfName> ifIndexToName;

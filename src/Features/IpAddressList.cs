@@ -14,7 +14,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
 		{
 			get
 			{
-				return 6;
+				return NodeFeatures.IpAddressList;
 			}
 		}
 

@@ -9,7 +9,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
 		{
 			get
 			{
-				return 1;
+				return NodeFeatures.NodeID;
 			}
 		}
 

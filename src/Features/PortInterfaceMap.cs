@@ -65,7 +65,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public int FeatureID
         {
-            get { return 250; }
+            get { return NodeFeatures.PortInterfaceMap; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)

@@ -10,7 +10,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 270; }
+            get { return NodeFeatures.RouteTable; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)

@@ -11,7 +11,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 102; }
+            get { return NodeFeatures.StpBridgeID; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)

@@ -10,7 +10,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 290; }
+            get { return NodeFeatures.SubnetGateway; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)

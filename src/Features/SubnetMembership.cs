@@ -10,7 +10,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
     {
         public override int FeatureID
         {
-            get { return 280; }
+            get { return NodeFeatures.SubnetMembership; }
         }
 
         public bool Merge(INode existingNode, INode duplicate)

@@ -10,7 +10,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
 		{
 			get
 			{
-				return 2;
+				return NodeFeatures.Sysname;
 			}
 		}
 

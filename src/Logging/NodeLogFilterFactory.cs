@@ -74,7 +74,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 
             return MakeFunc(node =>
                 {
-                    Maybe<IpAddressList> list = node.GetFeature<IpAddressList>(6);
+                    Maybe<IpAddressList> list = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList);
 
                     return list.HasValue && list.Value.Contains(ip);
                 });
@@ -94,7 +94,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 
             return MakeFunc(node =>
             {
-                Maybe<IpAddressList> list = node.GetFeature<IpAddressList>(6);
+                Maybe<IpAddressList> list = node.GetFeature<IpAddressList>(NodeFeatures.IpAddressList);
 
                 return list.HasValue && list.Value.IsIntersection(ipSet);
             });
@@ -115,7 +115,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 
             return MakeFunc(node => 
                 {
-                    Maybe<NodeID> nid = node.GetFeature<NodeID>(1);
+                    Maybe<NodeID> nid = node.GetFeature<NodeID>(NodeFeatures.NodeID);
 
                     return nid.HasValue && nid.Value.Equals(id);
                 });
@@ -134,7 +134,7 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 
             return MakeFunc(node =>
             {
-                Maybe<NodeID> nid = node.GetFeature<NodeID>(1);
+                Maybe<NodeID> nid = node.GetFeature<NodeID>(NodeFeatures.NodeID);
 
                 return nid.HasValue && idSet.Contains(nid.Value);
             });

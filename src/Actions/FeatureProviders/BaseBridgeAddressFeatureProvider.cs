@@ -81,7 +81,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
                 var macAddressesOwnedByNode = node.GetFeature<MacAddressList>(NodeFeatures.MacAddressList).Value.Select(it =>
                     BaseBridgeAddress.Create(it));
 
-                Maybe<BaseBridgeAddress> nodeBaseBridgeAddress = node.GetFeature<BaseBridgeAddress>(300);
+                Maybe<BaseBridgeAddress> nodeBaseBridgeAddress = node.GetFeature<BaseBridgeAddress>(NodeFeatures.BaseBridgeAddress);
                 
                 var newIpAddresses = ipToAddress.GetValuesForDestinationKeys(macAddressesOwnedByNode);
 

@@ -42,11 +42,11 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
 
         public void Actualize( INode nodeInfo )
         {
-            var routerInfo = nodeInfo.GetFeature<SubnetGateway>( 290 );
+            var routerInfo = nodeInfo.GetFeature<SubnetGateway>( NodeFeatures.SubnetGateway );
             if ( routerInfo.HasValue )
                 routersForSubnet.AddRange( routerInfo.Value.Where( subnetFilter ), it => it, it => nodeInfo.Id );
 
-            var nodeInfo2 = nodeInfo.GetFeature<SubnetMembership>( 280 );
+            var nodeInfo2 = nodeInfo.GetFeature<SubnetMembership>( NodeFeatures.SubnetMembership );
             if ( nodeInfo2.HasValue )
                 nodesInSubnet.AddRange( nodeInfo2.Value.Where( subnetFilter ), it => it, it => nodeInfo.Id );
         }
@@ -56,7 +56,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
         {
             var links = new List<ILinkTo>();
 
-            var membership = nodeInfo.GetFeature<SubnetMembership>( 280 );
+            var membership = nodeInfo.GetFeature<SubnetMembership>( NodeFeatures.SubnetMembership );
             if ( membership.HasValue )
             {
                 foreach ( var subnet in membership.Value )
@@ -99,7 +99,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             if ( !allowNewNodeGenerating )
                 return Maybe.None<INode>();
 
-            var membershipMaybe = nodeInfo.GetFeature<SubnetMembership>( 280 );
+            var membershipMaybe = nodeInfo.GetFeature<SubnetMembership>( NodeFeatures.SubnetMembership );
             if ( membershipMaybe.IsNone || membershipMaybe.Value.IsEmpty() )
                 return Maybe.None<INode>();
 

@@ -22,11 +22,11 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
 
             public bool AddFeatures( INode node )
             {
-                var newNodeId = node.GetFeature<NodeID>( 1 );
+                var newNodeId = node.GetFeature<NodeID>( NodeFeatures.NodeID );
                 if ( newNodeId.IsNone )
                     return false;
 
-                var routeTableEntryList = node.GetFeature<RouteTableEntryList>( 270 );
+                var routeTableEntryList = node.GetFeature<RouteTableEntryList>( NodeFeatures.RouteTable );
                 routeTableEntryList = routeTableEntryList.MakeIfNone( () => new RouteTableEntryList() );
 
                 bool addedSomething = false;
@@ -57,9 +57,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
 
             public bool AddFeatures( INode node )
             {
-                var ips = node.GetFeature<IpAddressList>( 6 ).Value;
+                var ips = node.GetFeature<IpAddressList>( NodeFeatures.IpAddressList ).Value;
 
-                var routeTableEntryList = node.GetFeature<RouteTableEntryList>( 270 );
+                var routeTableEntryList = node.GetFeature<RouteTableEntryList>( NodeFeatures.RouteTable );
                 routeTableEntryList = routeTableEntryList.MakeIfNone( () => new RouteTableEntryList() );
 
                 bool addedSomething = false;

@@ -267,8 +267,7 @@ namespace ValteMex.Orion.Topology.Framework.Engine
 		{
 			if (logNodes.IsVerboseEnabled)
 			{
-				var filters = loggingFilter;
-				LogHelper.WriteNode(node, filters.NodeFilter, filters.FeatureFilter, logNodes.Verbose);
+				LogHelper.WriteNode(node, loggingFilter.NodeFilter, loggingFilter.FeatureFilter, logNodes.Verbose);
 			}
 		}
 
@@ -276,11 +275,10 @@ namespace ValteMex.Orion.Topology.Framework.Engine
 		{
 			if (logAddingFeatures.IsVerboseEnabled)
 			{
-				var filters = loggingFilter;
-				if (filters.NodeFilter(node))
+				if (loggingFilter.NodeFilter(node))
 				{
 					logAddingFeatures.Verbose(message);
-					LogHelper.WriteNode(node, filters.NodeFilter, filters.FeatureFilter, logAddingFeatures.Verbose);
+					LogHelper.WriteNode(node, loggingFilter.NodeFilter, loggingFilter.FeatureFilter, logAddingFeatures.Verbose);
 				}
 			}
 		}
@@ -327,11 +325,10 @@ namespace ValteMex.Orion.Topology.Framework.Engine
 		{
 			if (logGeneratingLinks.IsVerboseEnabled)
 			{
-				var filters = loggingFilter;
-				if (links.AnyItems() && filters.NodeFilter(node))
+				if (links.AnyItems() && loggingFilter.NodeFilter(node))
 				{
 					logGeneratingLinks.VerboseFormat("Link provider '{0}' generated following links from node '{1}':", linkProvider, node.Id);
-					foreach (var linkTo in links.Where(filters.LinkFilter))
+					foreach (var linkTo in links.Where(loggingFilter.LinkFilter))
 					{
 						logGeneratingLinks.Verbose(linkTo);
 					}

@@ -37,7 +37,7 @@ namespace ValteMex.Orion.Topology.Framework.Engine
         public static TopologyPhase Create(string name, int order, ILoggingConfiguration logCfg)
         {
             ParameterCheck.IsNonEmptyString(name, "name");
-            ParameterCheck.IsNotNull<ILoggingConfiguration>(logCfg, "logCfg");
+            ParameterCheck.IsNotNull(logCfg, "logCfg");
 
             return new TopologyPhase(name, order)
             {

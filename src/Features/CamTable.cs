@@ -24,10 +24,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CamTable>(NodeFeatures.CamTable);
-            CamTable existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CamTable>(NodeFeatures.CamTable);
-            CamTable duplicateFeature = features1.Value;
+            var existingNodeFeature = existingNode.GetFeature<CamTable>(NodeFeatures.CamTable).Value;
+            var duplicateFeature = duplicate.GetFeature<CamTable>(NodeFeatures.CamTable).Value;
 
             return existingNodeFeature.AddRange(duplicateFeature.portToMac.EnumeratePairs(), it => it.Key, it => it.Value);
         }
@@ -49,8 +47,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public void Add(PortID port, MacAddress mac)
         {
-            ParameterCheck.IsNotNull<PortID>(port, "port");
-            ParameterCheck.IsNotNull<MacAddress>(mac, "mac");
+            ParameterCheck.IsNotNull(port, "port");
+            ParameterCheck.IsNotNull(mac, "mac");
 
             portToMac.Add(port, mac);
         }

@@ -12,10 +12,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
-            CdpDeviceIDList existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList);
-            CdpDeviceIDList duplicateFeature = features1.Value;
+            var existingNodeFeature = existingNode.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList).Value;
+            var duplicateFeature = duplicate.GetFeature<CdpDeviceIDList>(NodeFeatures.CdpDeviceIDList).Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);
         }

@@ -14,10 +14,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList);
-            var existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList);
-            var duplicateFeature = features1.Value;
+            var existingNodeFeature = existingNode.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList).Value;
+            var duplicateFeature = duplicate.GetFeature<CdpEntryItemList>(NodeFeatures.CdpEntryItemList).Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);
         }

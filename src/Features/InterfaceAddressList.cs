@@ -14,10 +14,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public bool Merge(INode existingNode, INode duplicate)
         {
-            var features = existingNode.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
-            var existingNodeFeature = features.Value;
-            var features1 = duplicate.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList);
-            var duplicateFeature = features1.Value;
+            var existingNodeFeature = existingNode.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList).Value;
+            var duplicateFeature = duplicate.GetFeature<InterfaceAddressList>(NodeFeatures.InterfaceAddressList).Value;
 
             return existingNodeFeature.AddRange(duplicateFeature);
         }

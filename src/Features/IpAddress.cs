@@ -39,7 +39,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             if (value.AddressFamily == AddressFamily.InterNetwork)
             {
                 ipv6 = null;
-                ipv4 = (uint) IPAddress.NetworkToHostOrder((int)(uint) value.Address);
+                ipv4 = (uint)IPAddress.NetworkToHostOrder((int)value.Address);
             }
             else
             {
@@ -88,7 +88,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             unchecked
             {
                 uint value = (uint)IPAddress.HostToNetworkOrder((int)ipv4);
-                return new IPAddress((long)value).ToString();
+                return new IPAddress(value).ToString();
             }
         }
 
@@ -102,7 +102,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             unchecked
             {
                 uint value = (uint)IPAddress.HostToNetworkOrder((int)ipv4);
-                return new IPAddress((long)value);
+                return new IPAddress(value);
             }
         }
 

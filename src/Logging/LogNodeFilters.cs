@@ -11,15 +11,11 @@ namespace ValteMex.Orion.Topology.Framework.Logging
 	{
 		public static Func<INode, bool> OrNodeFilter(params Func<INode, bool>[] filters)
 		{
-			filters.ToArray();
-
 			return dummy => filters.Any(it => it(dummy));
 		}
 
 		public static Func<INode, bool> AndNodeFilter(params Func<INode, bool>[] filters)
 		{
-			filters.ToArray();
-
 			return dummy => filters.All(it => it(dummy));
 		}
 

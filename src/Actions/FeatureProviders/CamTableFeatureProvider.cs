@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ValteMex.Orion.Topology.Framework.Actions.FeatureProviders;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
 using ValteMex.Orion.Topology.Framework.Engine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValteMex.Logging;
-using ValteMex.Orion.Topology.Framework.Actions.FeatureProviders;
 using ValteMex.Orion.Topology.Framework.Common;
 using ValteMex.Orion.Topology.Framework.Common.Collections;
 using ValteMex.Orion.Topology.Framework.Engine;

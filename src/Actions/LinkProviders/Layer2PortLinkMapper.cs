@@ -159,8 +159,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			public override int GetHashCode()
 			{
-				TTarget target = Target;
-				return target.GetHashCode();
+				return Target.GetHashCode();
 			}
 		}
 

@@ -31,7 +31,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             }
 
             BitArray binary = new BitArray(maskAsIp.GetAddressBytes()
-                .Select(SwapBites)
+                .Select(SwapBits)
                 .ToArray());
 
             bool pastBitsAreOnes = true;
@@ -57,7 +57,7 @@ namespace ValteMex.Orion.Topology.Framework.Features
             return new CidrMask(maskAsIp, totalOnes, representation);
         }
 
-        private static byte SwapBites(byte input)
+        private static byte SwapBits(byte input)
         {
             int a = ((input & 0x01) << 7) |
                         ((input & 0x02) << 5) |

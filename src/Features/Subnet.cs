@@ -41,8 +41,8 @@ namespace ValteMex.Orion.Topology.Framework.Features
 
         public bool ContainsIP(IpAddress address)
         {
-            uint integerSwdevIP = address.IPv4Value;
-            return (integerSwdevIP & subnetMask) == subnet;
+            uint integerIp = address.IPv4Value;
+            return (integerIp & subnetMask) == subnet;
         }
 
         #region Equality & Hashing

@@ -81,10 +81,10 @@ namespace ValteMex.Orion.Topology.Framework.Links
 
                 if (port.PortId != null && portToIndex.HasValue)
                 {
-                    var portToIndex1 = portToIndex.Value.GetMapPortToIfIndex().GetValuesForSource(port.PortId);
-                    if (portToIndex1.AnyItems())
+                    var indexesOfPort = portToIndex.Value.GetMapPortToIfIndex().GetValuesForSource(port.PortId);
+                    if (indexesOfPort.AnyItems())
                     {
-                        port.IfIndex = portToIndex1.First();
+                        port.IfIndex = indexesOfPort.First();
                         return true;
                     }
                 }

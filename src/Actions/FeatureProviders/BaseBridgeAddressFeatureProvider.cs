@@ -36,9 +36,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
             foreach (var item in items)
             {
-                NodeID ip = getIdFunc.Invoke(item);
+                NodeID id = getIdFunc.Invoke(item);
                 BaseBridgeAddress address = getAddressFunc.Invoke(item);
-                mapping.AddSrcToDestWithNullCheck(ip, address);
+                mapping.AddSrcToDestWithNullCheck(id, address);
             }
 
             return new BaseBridgeAddressByNodeID(mapping);

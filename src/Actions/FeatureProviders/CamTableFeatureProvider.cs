@@ -49,17 +49,17 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 
 		private class CamTableFeatureProviderByNodeID : IFeatureProvider
 		{
-			private readonly MultiDictionary<NodeID, FeatureItem> ipToItem;
+			private readonly MultiDictionary<NodeID, FeatureItem> nodeIdToItem;
 
-			public CamTableFeatureProviderByNodeID(MultiDictionary<NodeID, FeatureItem> ipToItem)
+			public CamTableFeatureProviderByNodeID(MultiDictionary<NodeID, FeatureItem> nodeIdToItem)
 			{
-				this.ipToItem = ipToItem;
+				this.nodeIdToItem = nodeIdToItem;
 			}
 
 			public bool AddFeatures(INode node)
 			{
 				var nodeID = node.GetFeature<NodeID>(NodeFeatures.NodeID);
-				var items = ipToItem.GetValuesForKey(nodeID);
+				var items = nodeIdToItem.GetValuesForKey(nodeID);
 				if (items.Count > 0)
 				{
 					var camTable = node.GetFeature<CamTable>(NodeFeatures.CamTable);

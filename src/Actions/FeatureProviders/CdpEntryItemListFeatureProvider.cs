@@ -20,14 +20,14 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
 				ipToCdpEntry.AddRange(cdpData, _ => ip, it => it);
 			}
 
-			return new CdpDataFeatureProviderByNodeId(ipToCdpEntry);
+			return new CdpDataFeatureProviderByIp(ipToCdpEntry);
 		}
 
-		private class CdpDataFeatureProviderByNodeId : IFeatureProvider
+		private class CdpDataFeatureProviderByIp : IFeatureProvider
 		{
 			private readonly MultiDictionary<IpAddress, CdpEntryItem> _ipToEntry;
 
-			public CdpDataFeatureProviderByNodeId(MultiDictionary<IpAddress, CdpEntryItem> ipToEntry)
+			public CdpDataFeatureProviderByIp(MultiDictionary<IpAddress, CdpEntryItem> ipToEntry)
 			{
 				_ipToEntry = ipToEntry;
 			}

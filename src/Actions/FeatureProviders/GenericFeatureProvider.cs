@@ -46,8 +46,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
                         }
                     }
                 }
-                T view = features.FirstOrDefault();
-                return view.IsNotNull() && node.SetFeatureIfMissing(view);
+                T firstFeature = features.FirstOrDefault();
+                return firstFeature.IsNotNull() && node.SetFeatureIfMissing(firstFeature);
             }
         }
 

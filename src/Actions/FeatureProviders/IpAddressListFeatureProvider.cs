@@ -105,16 +105,16 @@ namespace ValteMex.Orion.Topology.Framework.Actions.FeatureProviders
             Func<T, NodeID> getNodeIdFunc,
             Func<T, IpAddress> getIpFunc)
         {
-            var idToMac = new MultiDictionary<NodeID, IpAddress>();
+            var idToIpAddress = new MultiDictionary<NodeID, IpAddress>();
 
             foreach (T arpItem in items)
             {
                 NodeID id = getNodeIdFunc(arpItem);
                 IpAddress ip = getIpFunc(arpItem);
 
-                idToMac.AddWithNullCheck(id, ip);
+                idToIpAddress.AddWithNullCheck(id, ip);
             }
-            return new IpAddressListByNodeID(idToMac);
+            return new IpAddressListByNodeID(idToIpAddress);
         }
     }
 }

@@ -17,9 +17,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             var result = new MultiDictionary<NodeID, InterfaceAddress>();
             foreach (var item in items)
             {
-                var ip = addressGetFunc(item);
+                var nodeId = addressGetFunc(item);
                 var ipAddresses = interfaceAddresses(item);
-                result.AddRange(ipAddresses, it => ip, it => it);
+                result.AddRange(ipAddresses, it => nodeId, it => it);
             }
 
             return new FeatureProviderByNodeID(result);

@@ -46,9 +46,9 @@ namespace ValteMex.Orion.Topology.Framework.Actions.L3
             if ( routerInfo.HasValue )
                 routersForSubnet.AddRange( routerInfo.Value.Where( subnetFilter ), it => it, it => nodeInfo.Id );
 
-            var nodeInfo2 = nodeInfo.GetFeature<SubnetMembership>( NodeFeatures.SubnetMembership );
-            if ( nodeInfo2.HasValue )
-                nodesInSubnet.AddRange( nodeInfo2.Value.Where( subnetFilter ), it => it, it => nodeInfo.Id );
+            var membership = nodeInfo.GetFeature<SubnetMembership>( NodeFeatures.SubnetMembership );
+            if ( membership.HasValue )
+                nodesInSubnet.AddRange( membership.Value.Where( subnetFilter ), it => it, it => nodeInfo.Id );
         }
 
 

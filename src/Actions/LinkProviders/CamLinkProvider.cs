@@ -35,8 +35,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 			}
 			void ActualizeForId(INode nodeInfo, NID nodeId)
 			{
-				var topo = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList);
-				nodesByMac.AddRange(topo.Value, it => it, it => nodeId);
+				var macAddresses = nodeInfo.GetFeature<MacAddressList>(NodeFeatures.MacAddressList);
+				nodesByMac.AddRange(macAddresses.Value, it => it, it => nodeId);
 				var baseBridgeAddr = nodeInfo.GetFeature<BaseBridgeAddress>(NodeFeatures.BaseBridgeAddress);
 				if (baseBridgeAddr.HasValue)
 				{
@@ -58,7 +58,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				var links = new List<Layer2CamBasedLinkTo>(camMaybe.Value.GetRecordsCount());
 				foreach (var port in camMaybe.Value.GetPorts())
 				{
-					var pRecord = Layer2PortInfo.Make(port, null, null, portIDToPortInterfaceConverter, ifIndexToPortInterfaceConverter);
+					var portInfo = Layer2PortInfo.Make(port, null, null, portIDToPortInterfaceConverter, ifIndexToPortInterfaceConverter);
 
 					var addresses = camMaybe.Value.GetAddressesOnPort(port);
 
@@ -67,8 +67,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 						var candidateNodesByMac = nodesByMac.GetValuesForKey(addr);
 						foreach (var toID in candidateNodesByMac.Where(it => it != nodeInfo.Id))
 						{
-							var il = new Layer2CamBasedLinkTo(nodeInfo.Id, toID, pRecord, addr);
-							links.Add(il);
+							var link = new Layer2CamBasedLinkTo(nodeInfo.Id, toID, portInfo, addr);
+							links.Add(link);
 						}
 					}
 				}

@@ -241,16 +241,16 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 var systemName = nodeInfo.GetFeature<Sysname>();
 
                 var knownDeviceIds = deviceIdToSysname.GetValuesForSourceKeys(deviceIds.ToSequence());
-                var unknownNodeId = knownDeviceIds.FirstOrDefault(it => nodesBySysname.DoesNotContainKey(it));
-                if (unknownNodeId != null)
+                var unknownSysname = knownDeviceIds.FirstOrDefault(it => nodesBySysname.DoesNotContainKey(it));
+                if (unknownSysname != null)
                 {
                     var newNode = nodeFactory.Create();
-                    newNode.SetFeature(unknownNodeId);
+                    newNode.SetFeature(unknownSysname);
                     return Maybe.Some(newNode);
                 }
 
-                var knownNodeIds = deviceIdToSysname.GetValuesForDestination(systemName);
-                var unknownDeviceId = knownNodeIds.FirstOrDefault(it => nodesByDeviceId.DoesNotContainKey(it));
+                var knownSysnames = deviceIdToSysname.GetValuesForDestination(systemName);
+                var unknownDeviceId = knownSysnames.FirstOrDefault(it => nodesByDeviceId.DoesNotContainKey(it));
                 if (unknownDeviceId != null)
                 {
                     var newNode = nodeFactory.Create();

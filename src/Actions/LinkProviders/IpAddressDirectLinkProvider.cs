@@ -53,25 +53,25 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
             private void ActualizeForId(INode nodeInfo, NID nodeId)
             {
-                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
-                if (sysname.HasValue)
+                var nodeIdFeature = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
+                if (nodeIdFeature.HasValue)
                 {
-                    this.nodesByNodeId[sysname.Value] = nodeId;
+                    this.nodesByNodeId[nodeIdFeature.Value] = nodeId;
                 }
                 var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
                 this.nodesByIp.AddRange(nodeIps, it => it, it => nodeId);
             }
             public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
             {
-                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
+                var nodeIdFeature = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
                 var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 var sameNodesLookedUpById = new HashSet<NID>();
-                var sysnamesIps = this.nodeIdToIp.GetValuesForSource(sysname);
-                    sameNodesLookedUpById.UnionWith(this.nodesByIp.GetDistinctValuesForSourceKeys(sysnamesIps));
+                var nodeIdIps = this.nodeIdToIp.GetValuesForSource(nodeIdFeature);
+                    sameNodesLookedUpById.UnionWith(this.nodesByIp.GetDistinctValuesForSourceKeys(nodeIdIps));
 
-                var possibleSysnames = this.nodeIdToIp.GetValuesForDestinationKeys(nodeIps);
-                sameNodesLookedUpById.UnionWith(this.nodesByNodeId.GetDistinctValuesForKeys(possibleSysnames));
+                var possibleNodeIds = this.nodeIdToIp.GetValuesForDestinationKeys(nodeIps);
+                sameNodesLookedUpById.UnionWith(this.nodesByNodeId.GetDistinctValuesForKeys(possibleNodeIds));
 
                 var newLinks = sameNodesLookedUpById
                     .Where(it => it != nodeInfo.Id)
@@ -84,12 +84,12 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 if (!this.generateNewNodes)
                     return Maybe.None<INode>();
 
-                var sysname = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
+                var nodeIdFeature = nodeInfo.GetFeature<NodeID>(NodeFeatures.NodeID);
                 var nodeIps = nodeInfo.GetFeature<IpAddressList>(NodeFeatures.IpAddressList).Value;
 
                 
-                var nodeSysnamesIps = this.nodeIdToIp.GetValuesForSource(sysname);
-                var notInDictIp = nodeSysnamesIps.FirstOrDefault(it => this.nodesByIp.DoesNotContainKey(it));
+                var nodeIdIps = this.nodeIdToIp.GetValuesForSource(nodeIdFeature);
+                var notInDictIp = nodeIdIps.FirstOrDefault(it => this.nodesByIp.DoesNotContainKey(it));
                 if (notInDictIp != null)
                 {
                     var newNode = this.nodeFactory.Create();
@@ -97,12 +97,12 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                     ipLink.Value.Add(notInDictIp);
                     return Maybe.Some(newNode);
                 }
-                var possibleSysnames = this.nodeIdToIp.GetValuesForDestinationKeys(nodeIps);
-                var notInDictSysname = possibleSysnames.FirstOrDefault(it => !this.nodesByNodeId.ContainsKey(it));
-                if (notInDictSysname != null)
+                var possibleNodeIds = this.nodeIdToIp.GetValuesForDestinationKeys(nodeIps);
+                var notInDictNodeId = possibleNodeIds.FirstOrDefault(it => !this.nodesByNodeId.ContainsKey(it));
+                if (notInDictNodeId != null)
                 {
                     var newNode = this.nodeFactory.Create();
-                    newNode.SetFeature(notInDictSysname);
+                    newNode.SetFeature(notInDictNodeId);
                     return Maybe.Some(newNode);
                 }
                 return Maybe.None<INode>();

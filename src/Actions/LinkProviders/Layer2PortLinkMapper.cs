@@ -105,7 +105,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				linkMap.AddWithNullCheck(sysnameSource, linkInfo);
 			}
 
-			return new Layer2PortLinkMapperIpToSysname(name, nodeRepository, linkMap);
+			return new Layer2PortLinkMapperSysnameToIp(name, nodeRepository, linkMap);
 		}
 
 		private sealed class LinkInfo<TTarget> : IEquatable<LinkInfo<TTarget>>
@@ -194,10 +194,10 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
 			private IEnumerable<ILinkTo> GetLinks(INode source, INode target)
 			{
-				Maybe<StpBridgeIDList> loccalBridgeIds = source.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID);
+				Maybe<StpBridgeIDList> localBridgeIds = source.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID);
 				Maybe<StpBridgeIDList> targetIds = target.GetFeature<StpBridgeIDList>(NodeFeatures.StpBridgeID);
 
-				if (loccalBridgeIds.IsNone || targetIds.IsNone)
+				if (localBridgeIds.IsNone || targetIds.IsNone)
 					return Enumerable.Empty<ILinkTo>();
 
 				Maybe<PortInterfaceMap> sourcePortInterfaceMap = source.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
@@ -206,7 +206,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				Maybe<PortInterfaceMap> targetPortInterfaceMap = target.GetFeature<PortInterfaceMap>(NodeFeatures.PortInterfaceMap);
 				Maybe<InterfaceIndexMap> targetInterfaceIndexMap = target.GetFeature<InterfaceIndexMap>(NodeFeatures.InterfaceIndexMap);
 
-				var links = linksByBridgeId.GetDistinctValuesForSourceKeys(loccalBridgeIds.Value);
+				var links = linksByBridgeId.GetDistinctValuesForSourceKeys(localBridgeIds.Value);
 
 				var commonLinks = links.Where(it => targetIds.Value.Contains(it.Target));
 
@@ -344,13 +344,13 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 			}
 		}
 
-		private sealed class Layer2PortLinkMapperIpToSysname : ILinkMapper
+		private sealed class Layer2PortLinkMapperSysnameToIp : ILinkMapper
 		{
 			private readonly string name;
 			private readonly INodeRepository nodes;
 			private readonly MultiDictionary<Sysname, LinkInfo<IpAddress>> linksBySysname;
 
-			public Layer2PortLinkMapperIpToSysname(
+			public Layer2PortLinkMapperSysnameToIp(
 				string name,
 				INodeRepository nodeRepository,
 				MultiDictionary<Sysname, LinkInfo<IpAddress>> linksBySysname)

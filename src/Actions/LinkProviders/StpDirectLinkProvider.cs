@@ -207,8 +207,8 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 				var nodeIds = new HashSet<NID>();
 				
 				// scan all neighbors as seen from current node:
-				var neighMacAddrs = idToId.GetValuesForSourceKeys(bridgeIdList);
-				nodeIds.UnionWith(nodesByBridge.GetDistinctValuesForSourceKeys(neighMacAddrs));
+				var neighBridgeIds = idToId.GetValuesForSourceKeys(bridgeIdList);
+				nodeIds.UnionWith(nodesByBridge.GetDistinctValuesForSourceKeys(neighBridgeIds));
 
 				// scan all neighbors as seen from any other node:
 				var candidates = idToId.GetValuesForDestinationKeys(bridgeIdList);

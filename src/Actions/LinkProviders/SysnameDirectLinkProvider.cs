@@ -144,7 +144,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
             private readonly string Name;
             private readonly INodeFactory nodeFactory;
             private readonly MultiDictionary<Sysname, NID> nodesBySysname = new MultiDictionary<Sysname, NID>();
-            private readonly MultiDictionary<IpAddress, NID> nodesByMac = new MultiDictionary<IpAddress, NID>();
+            private readonly MultiDictionary<IpAddress, NID> nodesByIp = new MultiDictionary<IpAddress, NID>();
             private readonly BidirectionalMap<Sysname, IpAddress> sysnameToIp;
             private readonly bool generateNewNodes;
 
@@ -169,7 +169,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 var sysname = nodeInfo.GetFeature<Sysname>();
                 nodesBySysname.Add(sysname, nodeId);
                 var ips = nodeInfo.GetFeature<IpAddressList>().Value;
-                nodesByMac.AddRange(ips, it => it, it => nodeId);
+                nodesByIp.AddRange(ips, it => it, it => nodeId);
             }
 
             public IEnumerable<ILinkTo> GetLinksToCurrentNodes(INode nodeInfo)
@@ -181,7 +181,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
 
                 var operIps = sysnameToIp.GetValuesForSource(sysname);
                 operNumbers.UnionWith(
-                    nodesByMac.GetDistinctValuesForSourceKeys(operIps));
+                    nodesByIp.GetDistinctValuesForSourceKeys(operIps));
 
                 var operSysnames = sysnameToIp.GetValuesForDestinationKeys(ips);
                 operNumbers.UnionWith(
@@ -201,7 +201,7 @@ namespace ValteMex.Orion.Topology.Framework.Actions.LinkProviders
                 var ips = nodeInfo.GetFeature<IpAddressList>().Value;
 
                 var operIps = sysnameToIp.GetValuesForSource(sysname);
-                var newIp = operIps.FirstOrDefault(it => this.nodesByMac.DoesNotContainKey(it));
+                var newIp = operIps.FirstOrDefault(it => this.nodesByIp.DoesNotContainKey(it));
                 if (newIp != null)
                 {
                     var newNode = nodeFactory.Create();
